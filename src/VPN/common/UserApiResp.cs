@@ -1,0 +1,8 @@
+namespace VPN.common
+{
+    public interface UserApiResp
+    {
+        void UserApiSuccess(string result);
+        void UserApiFailure(string error);
+    }
+}
