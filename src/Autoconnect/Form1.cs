@@ -24,13 +24,13 @@ namespace VPN
         // Handle to the connection. Returned from DotRas.RasDialer.DialAsync.
         static RasHandle handle = null;
         // Location of locally stored VPN phone book
-        static readonly string PBKPath = Environment.GetEnvironmentVariable("appdata") + "\\zenviren\\galdano.pbk";
+        internal static readonly string PBKPath = Environment.GetEnvironmentVariable("appdata") + "\\zenviren\\galdano.pbk";
         static readonly string resText = Environment.CurrentDirectory + "\\res.txt";
         static int maxReconnect = 10;
         static int reconnectCount = 0;
         static int vpnState = 0;
         static GALDANOInfoEntity activeConnection = null;
-        static readonly string RegRoot = "Software\\GALDANO\\Keys";
+        internal static readonly string RegRoot = "Software\\GALDANO\\Keys";
         static string resellerId = "";
 
         static string ipCheck = "http://address-check.example";
@@ -77,6 +77,11 @@ namespace VPN
             primaryNS.Add(IPAddress.Parse("203.0.113.11"));
             primaryNS.Add(IPAddress.Parse("203.0.113.12"));
             primaryNS.Add(IPAddress.Parse("203.0.113.13"));
+            // A comma-separated list of relay servers in the settings replaces the fixed four.
+            if (regKey.GetValue("dnsservers") != null)
+            {
+                primaryNS = regKey.GetValue("dnsservers").ToString().Split(',').Select(a => IPAddress.Parse(a.Trim())).ToList();
+            }
 
             //shuffle primary server order 
             int n = primaryNS.Count;
@@ -414,6 +419,37 @@ namespace VPN
         private void Dialer_StateChanged(object sender, StateChangedEventArgs e)
         {
             logVpnStatus(string.Format("{0}\r\n", e.State.ToString()), true);
+        }
+
+        private void Dialer_DialComplete(object sender, DialCompletedEventArgs e)
+        {
+            if (e.Cancelled)
+            {
+                logVpnStatus("Dial cancelled\r\n", true);
+            }
+            else if (e.Connected)
+            {
+                vpnState = 1;
+                rasConnectionWatcher.Handle = handle;
+                logVpnStatus("Connected to " + activeConnection.Country + ". Check your address: " + ipCheck + "\r\n", true);
+                vpn.ShowBalloonTip(3000, "Secure VPN connection", "Connected " + activeConnection.Country, ToolTipIcon.Info);
+                connectionTimer.Enabled = true;
+            }
+            else
+            {
+                logVpnStatus("Connection failed: " + e.Error.Message + "\r\nHelp: " + vpnError + "\r\n", true);
+                if (initialConnect)
+                {
+                    vpnState = 0;
+                    connectbtn.Enabled = true;
+                    disconnectbtn.Enabled = false;
+                }
+                else
+                {
+                    // A failed reconnect: the connection watch decides whether to try again.
+                    connectionTimer.Enabled = true;
+                }
+            }
         }
 
         private void demouser_CheckedChanged(object sender, EventArgs e)

@@ -101,6 +101,8 @@ namespace VPN
             this.gd2.SelectionMode = System.Windows.Forms.DataGridViewSelectionMode.FullRowSelect;
             this.gd2.Size = new System.Drawing.Size(391, 156);
             this.gd2.TabIndex = 1;
+            this.gd2.ContextMenuStrip = this.cms2;
+            this.gd2.CellContentDoubleClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.gd2_CellContentDoubleClick);
             this.gd2.RowPostPaint += new System.Windows.Forms.DataGridViewRowPostPaintEventHandler(this.gd2_RowPostPaint);
             // 
             // country
