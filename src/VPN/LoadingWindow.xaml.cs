@@ -18,7 +18,7 @@ namespace VPN
     {
         public LoadingWindow()
         {
-
+            InitializeComponent();
         }
         private async void LoadingWindow_Loaded(object sender, RoutedEventArgs e)
         {

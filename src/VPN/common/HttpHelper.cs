@@ -19,13 +19,13 @@ namespace VPN.common
                 { "type", "1" },
                 { "channel", AppConfig.channel },
                 { "version", AppConfig.appversion },
-                { "macid", DeviceInfo.GetComputerUUID() },
+                { "macid", FenlaTo.Helpers.DeviceIDHelper.GetDeviceID() },
                 { "lang", AppConfig.lang },
                 { "timestamp", GetTS() }
             };
         }
 
-        public static void SetUser(string info, MainViewModel viewModel = null)
+        public static void SetUser(string info, MainWindow viewModel = null)
         {
             if (!string.IsNullOrEmpty(info))
             {
@@ -54,7 +54,7 @@ namespace VPN.common
             }
         }
 
-        public static void SetReceive(MainViewModel viewModel = null)
+        public static void SetReceive(MainWindow viewModel = null)
         {
         }
 
