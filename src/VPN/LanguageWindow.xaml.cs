@@ -35,7 +35,7 @@ namespace VPN
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             var tabitem = (Storyboard)FindResource("SlideInAnimation");
-            tabitem.Begin();
+            tabitem.Begin(this);
         }
         private void CloseWindow(object sender, RoutedEventArgs e)
         {
@@ -57,7 +57,7 @@ namespace VPN
         private void StartSlideOutAnimation()
         {
             var storyboard = (Storyboard)FindResource("SlideOutAnimation");
-            storyboard.Begin();
+            storyboard.Begin(this);
         }
 
         // 当退出动画完成时，关闭窗口
