@@ -93,6 +93,13 @@ namespace Autoconnect.Tests
             Call("vpnList_Redraw", form, EventArgs.Empty);
         }
 
+        DataGridViewRow Select(string country)
+        {
+            DataGridViewRow row = Get<DataGridView>("gd2").Rows.Cast<DataGridViewRow>().First(r => ((GALDANOInfoEntity)r.DataBoundItem).Country == country);
+            row.Selected = true;
+            return row;
+        }
+
         string WaitForLog(string text)
         {
             RichTextBox log = Get<RichTextBox>("vpnstatus");
@@ -161,8 +168,7 @@ namespace Autoconnect.Tests
         {
             LoadList("alice", "secret");
             Get<RadioButton>("sstpvpntype").Checked = true;
-            DataGridView grid = Get<DataGridView>("gd2");
-            grid.Rows.Cast<DataGridViewRow>().First(r => ((GALDANOInfoEntity)r.DataBoundItem).Country == "Japan").Selected = true;
+            Select("Japan");
 
             Call("connectbtn_Click", form, EventArgs.Empty);
 
@@ -176,12 +182,26 @@ namespace Autoconnect.Tests
         }
 
         [Fact]
+        public void TheGridsContextMenuConnectsTheSelectedServer()
+        {
+            LoadList("alice", "secret");
+            Get<RadioButton>("pptpvpntype").Checked = true;
+            Select("Netherlands");
+
+            Assert.Same(Get<ContextMenuStrip>("cms2"), Get<DataGridView>("gd2").ContextMenuStrip);
+            Call("cmsiConnect_Click", form, EventArgs.Empty);
+
+            Assert.Contains("Connected to Netherlands", WaitForLog("Connected to Netherlands"));
+            Assert.Equal("PPTP Netherlands", RasConnection.GetActiveConnections().Single().EntryName);
+        }
+
+        [Fact]
         public void DoubleClickFallsBackToPptpAndReportsAMissingEntry()
         {
             LoadList("alice", "secret");
             Get<RadioButton>("l2tpvpntype").Checked = true;
             DataGridView grid = Get<DataGridView>("gd2");
-            int japan = grid.Rows.Cast<DataGridViewRow>().First(r => ((GALDANOInfoEntity)r.DataBoundItem).Country == "Japan").Index;
+            int japan = Select("Japan").Index;
 
             typeof(DataGridView).GetMethod("OnCellContentDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { new DataGridViewCellEventArgs(0, japan) });
 
