@@ -4,8 +4,8 @@ namespace VPN.common
 {
     public static class AppConfig
     {
-        // The API's addresses, tried in turn until one answers.
-        public static string init_url = "https://api.example/api/geturl,https://api2.example/api/geturl";
+        // The API's addresses, tried in turn until one answers; init_url in app_config.json replaces them.
+        public static string init_url = AppConfigHelper.GetVal("init_url", "https://api.example/api/geturl,https://api2.example/api/geturl");
         public static string brand_id = "1";
         public static string spread_id = "0";
         public static string channel = "pc";
