@@ -713,8 +713,8 @@ namespace VPN
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     LoadingHelper.Instance.Hide(this);
+                    MessageBoxHelper.ShowInfo(this, error);
                 }));
-                MessageBoxHelper.ShowInfo(this, error);
             }
             else if (key == "connect_info")
             {
