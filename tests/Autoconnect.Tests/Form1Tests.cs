@@ -55,6 +55,7 @@ namespace Autoconnect.Tests
     public class Form1Tests : IClassFixture<Form1Fixture>
     {
         readonly Form1 form;
+        readonly ManualResetEventSlim dialed = new ManualResetEventSlim();
 
         public Form1Tests(Form1Fixture fixture)
         {
@@ -64,6 +65,7 @@ namespace Autoconnect.Tests
                 connection.HangUp();
             }
             Get<CheckBox>("demouser").Checked = false;
+            Get<RasDialer>("Dialer").DialCompleted += (s, e) => dialed.Set();
         }
 
         T Get<T>(string name)
@@ -100,14 +102,12 @@ namespace Autoconnect.Tests
             return row;
         }
 
-        string WaitForLog(string text)
+        // The form has no window handle here, so a dial completes on a pool thread. This handler,
+        // added after the form's own, runs once that one has finished.
+        string WaitForDial()
         {
-            RichTextBox log = Get<RichTextBox>("vpnstatus");
-            for (int i = 0; i < 100 && !log.Text.Contains(text); i++)
-            {
-                Thread.Sleep(50);
-            }
-            return log.Text;
+            Assert.True(dialed.Wait(5000));
+            return Get<RichTextBox>("vpnstatus").Text;
         }
 
         [Fact]
@@ -172,7 +172,7 @@ namespace Autoconnect.Tests
 
             Call("connectbtn_Click", form, EventArgs.Empty);
 
-            Assert.Contains("Connected to Japan", WaitForLog("Connected to Japan"));
+            Assert.Contains("Connected to Japan", WaitForDial());
             Assert.Equal(1, Get<int>("vpnState"));
             Assert.Equal("SSTP Japan", RasConnection.GetActiveConnections().Single().EntryName);
 
@@ -191,7 +191,7 @@ namespace Autoconnect.Tests
             Assert.Same(Get<ContextMenuStrip>("cms2"), Get<DataGridView>("gd2").ContextMenuStrip);
             Call("cmsiConnect_Click", form, EventArgs.Empty);
 
-            Assert.Contains("Connected to Netherlands", WaitForLog("Connected to Netherlands"));
+            Assert.Contains("Connected to Netherlands", WaitForDial());
             Assert.Equal("PPTP Netherlands", RasConnection.GetActiveConnections().Single().EntryName);
         }
 
@@ -206,7 +206,7 @@ namespace Autoconnect.Tests
             typeof(DataGridView).GetMethod("OnCellContentDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { new DataGridViewCellEventArgs(0, japan) });
 
             Assert.Equal("PPTP Japan", Get<RasDialer>("Dialer").EntryName);
-            Assert.Contains("Connection failed", WaitForLog("Connection failed"));
+            Assert.Contains("Connection failed", WaitForDial());
             Assert.Equal(0, Get<int>("vpnState"));
             Assert.True(Get<Button>("connectbtn").Enabled);
         }
@@ -222,7 +222,7 @@ namespace Autoconnect.Tests
 
             // No 172.31 address on this machine: the watch takes the connection for dropped.
             Call("Timer_Action", form, EventArgs.Empty);
-            Assert.Contains("*** Reconnecting ***", WaitForLog("Connected to Germany"));
+            Assert.Contains("*** Reconnecting ***", WaitForDial());
             Assert.Equal(10, Get<int>("reconnectCount"));
 
             Call("Timer_Action", form, EventArgs.Empty);
