@@ -86,6 +86,10 @@ namespace VpnApi
         private static JObject Answer(string key, JObject request)
         {
             Account user = accounts.FirstOrDefault(a => a.Token == (string)request["token"]);
+            if (key != "geturl" && !Keys.Contains(key))
+            {
+                return Refuse("Unknown request");
+            }
             if (key == "geturl")
             {
                 JObject path = new JObject { ["link"] = new JObject(Rows("link").Select(f => new JProperty(f[1], f[2]))) };
@@ -128,7 +132,7 @@ namespace VpnApi
             }
             if (user == null)
             {
-                return Refuse(Keys.Contains(key) ? "Please sign in again" : "Unknown request");
+                return Refuse("Please sign in again");
             }
             if (key == "user_info")
             {
