@@ -168,10 +168,15 @@ namespace VPN
             server = new DnsServer(System.Net.IPAddress.Parse("127.0.0.1"), 10, 10, ProcessQuery);
             server.ExceptionThrown += new EventHandler<ExceptionEventArgs>(server_ExceptionThrown);
             vpn.ShowBalloonTip(3000, "DNS proxy on localhost", "Starting ... ", ToolTipIcon.Info);
-            DNSserver(true);
-
-            dnsstatus.AppendText(string.Format( "*** DNS proxy ready ***\r\n" +
-                "Your DNS queries will be encoded and relayed to our servers. To use, set your DNS servers to 127.0.0.1 in network properties.\r\n"));
+            if (DNSserver(true))
+            {
+                dnsstatus.AppendText(string.Format( "*** DNS proxy ready ***\r\n" +
+                    "Your DNS queries will be encoded and relayed to our servers. To use, set your DNS servers to 127.0.0.1 in network properties.\r\n"));
+            }
+            else
+            {
+                dnsstatus.AppendText("*** DNS proxy could not start on 127.0.0.1 ***\r\n");
+            }
         }
 
         private string activeConnections()
@@ -191,7 +196,8 @@ namespace VPN
         private DnsClient dnsClient;
         private DnsServer server;
 
-        private void DNSserver(bool start)
+        // False when the server could not start, e.g. when another program holds the port.
+        private bool DNSserver(bool start)
         {
             try
             {
@@ -203,11 +209,11 @@ namespace VPN
                 {
                     server.Start();
                 }
-
+                return true;
             }
             catch (Exception)
             {
-
+                return false;
             }
         }
 
@@ -246,16 +252,19 @@ namespace VPN
             
             string steamlogin = "";
             string spasswd = "";
-            if (demouser.Checked)
+            onWindowThread(delegate
             {
-                steamlogin = "demo";
-                spasswd = "demo";
-            }
-            else
-            {
-                steamlogin = username.Text.Trim();
-                spasswd = password.Text.Trim();
-            }
+                if (demouser.Checked)
+                {
+                    steamlogin = "demo";
+                    spasswd = "demo";
+                }
+                else
+                {
+                    steamlogin = username.Text.Trim();
+                    spasswd = password.Text.Trim();
+                }
+            });
             if (steamlogin.Length > 1)
             {
                 GALDANOListHelper.GetUSAIPVPNS(steamlogin, spasswd, resellerId);
@@ -288,14 +297,14 @@ namespace VPN
 
                         foreach (DnsRecordBase additional in resolved.AdditionalRecords)
                         {
-                            dnsMessage.AnswerRecords.Add(additional);
+                            dnsMessage.AdditionalRecords.Add(additional);
                         }
 
                         dnsMessage.ReturnCode = ReturnCode.NoError;
                         if (question.Name != "portal.example")
                         {
-                            dnsstatus.AppendText(question.Name + " " + question.RecordType + "->");
-                            dnsstatus.AppendText(" OK\r\n");
+                            logDnsStatus(question.Name + " " + question.RecordType + "->");
+                            logDnsStatus(" OK\r\n");
                         }
 
                         // return the proxy dns messages
@@ -303,13 +312,13 @@ namespace VPN
                     }
                     else
                     {
-                        dnsstatus.AppendText(question.Name + " " + question.RecordType + "->");
+                        logDnsStatus(question.Name + " " + question.RecordType + "->");
                     }
                 }
                 catch (Exception)
                 {
                 }
-                dnsstatus.AppendText(" No answer\r\n");
+                logDnsStatus(" No answer\r\n");
             }
 
             // return that the query failed
@@ -472,44 +481,63 @@ namespace VPN
             }
         }
 
+        // Runs on a thread of its own; the controls are used on the window's thread.
         private void refresh_vpnlist()
         {
-            // Disable username/pass if demo checked
-            if (username.Text == "demo")
+            onWindowThread(delegate
             {
-                username.Text = "demo";
-                username.Enabled = false;
-                password.Text = "demo";
-                password.Enabled = false;
-                reconnectchk.Enabled = false;
-                reconnectchk.Checked = false;
-                demouser.Checked = true;
-            }
+                // Disable username/pass if demo checked
+                if (username.Text == "demo")
+                {
+                    username.Text = "demo";
+                    username.Enabled = false;
+                    password.Text = "demo";
+                    password.Enabled = false;
+                    reconnectchk.Enabled = false;
+                    reconnectchk.Checked = false;
+                    demouser.Checked = true;
+                }
+            });
 
             _GetData();
 
-            string u = username.Text.Trim();
-            string p = password.Text.Trim();
-
-            regKey.SetValue("uname", Encrypt(u));
-            regKey.SetValue("pwd", Encrypt(p));
-
-            username.Text = u;
-            password.Text = p;
-
-            if (reconnectchk.Checked)
+            onWindowThread(delegate
             {
-                regKey.SetValue("areconnect", "1");
+                string u = username.Text.Trim();
+                string p = password.Text.Trim();
+
+                regKey.SetValue("uname", Encrypt(u));
+                regKey.SetValue("pwd", Encrypt(p));
+
+                username.Text = u;
+                password.Text = p;
+
+                if (reconnectchk.Checked)
+                {
+                    regKey.SetValue("areconnect", "1");
+                }
+                else
+                {
+                    regKey.SetValue("areconnect", "0");
+                }
+
+                pPbox.ImageLocation = getImage + "&username=" + HttpUtility.UrlEncode(u);
+
+                refreshbtn.Enabled = true;
+                redraw = true;
+            });
+        }
+
+        private void onWindowThread(MethodInvoker action)
+        {
+            if (InvokeRequired)
+            {
+                Invoke(action);
             }
             else
             {
-                regKey.SetValue("areconnect", "0");
+                action();
             }
-
-            pPbox.ImageLocation = getImage + "&username=" + HttpUtility.UrlEncode(u);
-
-            refreshbtn.Enabled = true;
-            redraw = true;
         }
 
         private void refreshbtn_Click(object sender, EventArgs e)
@@ -592,7 +620,7 @@ namespace VPN
                 disconnectbtn.Enabled = true;
                 Connect(activeConnection);
             }
-            else if (!ipExists && reconnectchk.Checked)
+            else if (!ipExists && reconnectchk.Checked && reconnectCount < maxReconnect)
             {
                 // the connection dropped
                 
@@ -690,6 +718,19 @@ namespace VPN
         {
         }
 
+        // The DNS proxy answers on threads of its own; the log is written on the window's thread.
+        private void logDnsStatus(string log)
+        {
+            if (dnsstatus.InvokeRequired)
+            {
+                dnsstatus.BeginInvoke((MethodInvoker)delegate { dnsstatus.AppendText(log); });
+            }
+            else
+            {
+                dnsstatus.AppendText(log);
+            }
+        }
+
         private void logVpnStatus(string log, bool scrolltobottom)
         {
             vpnstatus.AppendText(log);
@@ -728,8 +769,9 @@ namespace VPN
                 objDESCrypto.Key = byteHash;
                 objDESCrypto.Mode = CipherMode.ECB;
 
-                byteBuff = System.Text.Encoding.ASCII.GetBytes(strToEncrypt);
-                return Convert.ToBase64String(objDESCrypto.CreateEncryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
+                byteBuff = System.Text.Encoding.UTF8.GetBytes(strToEncrypt);
+                // Protected for the signed-in Windows user too, so the key above alone does not read it.
+                return Convert.ToBase64String(ProtectedData.Protect(objDESCrypto.CreateEncryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length), null, DataProtectionScope.CurrentUser));
             }
             catch (Exception)
             {
@@ -754,14 +796,26 @@ namespace VPN
                 objHashMD5 = null;
                 objDESCrypto.Key = byteHash;
                 objDESCrypto.Mode = CipherMode.ECB;
-                byteBuff = Convert.FromBase64String(strEncrypted);
-                string strDecrypted = System.Text.Encoding.ASCII.GetString(objDESCrypto.CreateDecryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
+                byteBuff = unprotect(Convert.FromBase64String(strEncrypted));
+                string strDecrypted = System.Text.Encoding.UTF8.GetString(objDESCrypto.CreateDecryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
                 objDESCrypto = null;
                 return strDecrypted;
             }
             catch (Exception)
             {
                 return "";
+            }
+        }
+        // Values saved before they were protected for the Windows user are read as they are.
+        private static byte[] unprotect(byte[] stored)
+        {
+            try
+            {
+                return ProtectedData.Unprotect(stored, null, DataProtectionScope.CurrentUser);
+            }
+            catch (CryptographicException)
+            {
+                return stored;
             }
         }
         private static string strKey = "REPLACE_WITH_ENCRYPTION_KEY";

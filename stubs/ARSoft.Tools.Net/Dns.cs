@@ -166,6 +166,10 @@ namespace ARSoft.Tools.Net.Dns
                     {
                         response.AnswerRecords.Add(record.Record);
                     }
+                    foreach (DnsRecordBase record in answer?.AdditionalRecords ?? new List<DnsRecordBase>())
+                    {
+                        response.AdditionalRecords.Add(record.Record);
+                    }
                     byte[] reply = response.ToArray();
                     udp.Send(reply, reply.Length, client);
                 }

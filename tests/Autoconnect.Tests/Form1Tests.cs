@@ -4,8 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using DNS.Client.RequestResolver;
 using DNS.Protocol;
@@ -111,21 +111,30 @@ namespace Autoconnect.Tests
         }
 
         [Fact]
-        public async Task DnsProxyRelaysQueriesToTheUpstreamAndLogsThem()
+        public void DnsProxyRelaysQueriesToTheUpstreamAndLogsThem()
         {
             Request request = new Request { RecursionDesired = true };
             request.Questions.Add(new Question(new Domain("home.example"), RecordType.A, RecordClass.IN));
-
-            IResponse response = await new UdpRequestResolver(new IPEndPoint(IPAddress.Loopback, 53), 3000).Resolve(request, CancellationToken.None).ConfigureAwait(false);
-
-            Assert.Equal(IPAddress.Parse("192.0.2.10"), ((IPAddressResourceRecord)response.AnswerRecords.Single()).IPAddress);
+            // The log is a window of this thread, as in the program: the proxy's threads may not write to it.
             TextBox log = Get<TextBox>("dnsstatus");
-            for (int i = 0; i < 40 && !log.Text.Contains("home.example"); i++)
+            IntPtr logWindow = log.Handle;
+            Control.CheckForIllegalCrossThreadCalls = true;
+            try
             {
-                Application.DoEvents();
-                Thread.Sleep(50);
+                IResponse response = new UdpRequestResolver(new IPEndPoint(IPAddress.Loopback, 53), 3000).Resolve(request, CancellationToken.None).Result;
+
+                Assert.Equal(IPAddress.Parse("192.0.2.10"), ((IPAddressResourceRecord)response.AnswerRecords.Single()).IPAddress);
+                for (int i = 0; i < 40 && !log.Text.Contains("home.example"); i++)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(50);
+                }
+                Assert.Contains("home.example A-> OK", log.Text);
             }
-            Assert.Contains("home.example A-> OK", log.Text);
+            finally
+            {
+                Control.CheckForIllegalCrossThreadCalls = false;
+            }
         }
 
         [Fact]
@@ -137,6 +146,9 @@ namespace Autoconnect.Tests
             RegistryKey key = Registry.CurrentUser.OpenSubKey(Form1.RegRoot);
             Assert.NotEqual("secret", key.GetValue("pwd"));
             Assert.Equal("secret", form.Decrypt(key.GetValue("pwd").ToString()));
+            // Protected for this user, not by the program's key alone; a value saved before that still reads.
+            ProtectedData.Unprotect(Convert.FromBase64String(key.GetValue("pwd").ToString()), null, DataProtectionScope.CurrentUser);
+            Assert.Equal("secret", form.Decrypt("gif+Z6c8qnw="));
             Assert.Equal("1", key.GetValue("areconnect"));
             Assert.Equal(4, Get<DataGridView>("gd2").Rows.Count);
             Assert.Equal(116, GALDANOListHelper.nextAppVersion);
@@ -226,7 +238,7 @@ namespace Autoconnect.Tests
             Assert.Equal(10, Get<int>("reconnectCount"));
 
             Call("Timer_Action", form, EventArgs.Empty);
-            Assert.EndsWith("*** Disconnect detected ***", Get<RichTextBox>("vpnstatus").Text.TrimEnd());
+            Assert.EndsWith("*** Reconnect count exceeded ***", Get<RichTextBox>("vpnstatus").Text.TrimEnd());
             Assert.Equal(0, Get<int>("vpnState"));
         }
 
