@@ -105,9 +105,11 @@ namespace FenlaTo.Helpers
 
                 using (var process = Process.Start(startInfo))
                 {
-                    process.WaitForExit();
+                    // Both pipes are read while the tool runs, so a full pipe cannot stop it.
+                    var errorRead = process.StandardError.ReadToEndAsync();
                     string output = process.StandardOutput.ReadToEnd();
-                    string error = process.StandardError.ReadToEnd();
+                    string error = errorRead.Result;
+                    process.WaitForExit();
 
                     Console.WriteLine(output);
                     if (!string.IsNullOrWhiteSpace(error))

@@ -52,8 +52,7 @@ namespace FenlaTo.ViewModel
             }
             catch (Exception ex)
             {
-
-
+                MessageBox.Show(ex.Message);
             }
         }
     }

@@ -31,6 +31,8 @@ namespace FenlaTo.ViewModel
         private bool isVPNRunning;
         private bool isVPNConnected;
         private Process vpnProcess;
+        // The OpenVPN profile and credentials files of the running connection, deleted when it stops.
+        private string[] vpnTempFiles = new string[0];
 
         private Process proxifierProcess;
 
@@ -369,22 +371,32 @@ namespace FenlaTo.ViewModel
 
             if (_lastService.Equals("OpenVpn"))
             {
-                if (vpnProcess != null && !vpnProcess.HasExited)
+                if (vpnProcess != null)
                 {
-                    vpnProcess.Kill();
+                    if (!vpnProcess.HasExited)
+                    {
+                        vpnProcess.Kill();
+                    }
                     vpnProcess.Dispose();
                     vpnProcess = null;
                 }
-
+                foreach (string tempFile in vpnTempFiles)
+                {
+                    File.Delete(tempFile);
+                }
+                vpnTempFiles = new string[0];
             }
             else if (_lastService.Equals("Cisco") || _lastService.Equals("Static IP"))
             
             {
                 
 
-                if (vpnProcess != null && !vpnProcess.HasExited)
+                if (vpnProcess != null)
                 {
-                    vpnProcess.Kill();
+                    if (!vpnProcess.HasExited)
+                    {
+                        vpnProcess.Kill();
+                    }
                     vpnProcess.Dispose();
                     vpnProcess = null;
                 }
@@ -438,7 +450,7 @@ namespace FenlaTo.ViewModel
 
                     if (e.Data.Contains("certificate expired"))
                     {
-                        process.StandardInput.WriteLine("yes");
+                        process.StandardInput.WriteLine("no");
                         return;
                     }
                     if (e.Data.Contains("Connected as"))
@@ -493,7 +505,8 @@ namespace FenlaTo.ViewModel
 
             string tempFile2 = Path.Combine(
                 Path.GetTempPath(),
-                "ovpn.tmp");
+                Guid.NewGuid().ToString() + ".tmp");
+            vpnTempFiles = new[] { tempFile, tempFile2 };
 
             File.WriteAllText(tempFile, content);
 
@@ -581,7 +594,7 @@ namespace FenlaTo.ViewModel
 
     }, (error) =>
     {
-
+        StopVPN();
     });
 
         }
