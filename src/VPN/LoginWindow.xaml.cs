@@ -45,8 +45,8 @@ namespace VPN
         {
             lb_account.Content = LanguageHelper.Instance().GetTranslation("003");
             // The account box uses translation "003" as placeholder text. TextBoxFocus and
-            // CheckInput compare against the same string, so calling SetupUI again replaces any
-            // typed account with the placeholder.
+            // CheckInput compare against the same string; OnLanguageSelected puts a typed account
+            // back after calling SetupUI again.
             tb_account.Text = LanguageHelper.Instance().GetTranslation("003");
             lb_password.Content = LanguageHelper.Instance().GetTranslation("004");
             passHintLab.Content = LanguageHelper.Instance().GetTranslation("004");
@@ -80,7 +80,15 @@ namespace VPN
         }
         void OnLanguageSelected()
         {
+            // An account other than the placeholder, which lb_account still shows in the old
+            // language, is kept.
+            var account = tb_account.Text;
+            var typed = !account.Equals(lb_account.Content);
             SetupUI();
+            if (typed)
+            {
+                tb_account.Text = account;
+            }
         }
         private void Border_MouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
@@ -217,7 +225,7 @@ namespace VPN
                 if (AppConfig.User.UserType == "1")
                 {
                     AppConfigHelper.SetVal("key_username", tb_account.Text.ToString().Trim());
-                    AppConfigHelper.SetVal("key_userpass", ProtectPassword(tb_password.Password.ToString().Trim()));
+                    AppConfigHelper.SetVal("key_userpass", ProtectPassword(tb_password.Password.ToString()));
                 }
                 var mainWin = new MainWindow();
                 // The main window is assigned and shown before this window closes, so a window

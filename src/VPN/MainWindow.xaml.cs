@@ -260,9 +260,9 @@ namespace VPN
         /// <summary>
         /// A response whose "type" is "1" clears the system proxy and offers free time instead of
         /// connecting. Any other "type" value does nothing. A response without "type" goes on to
-        /// the server probe.
+        /// the server probe, whose failures also end in the catch below.
         /// </summary>
-        private void SetConnectConfig(string result)
+        private async void SetConnectConfig(string result)
         {
             try
             {
@@ -282,14 +282,15 @@ namespace VPN
                 } else
                 {
                     // 检查服务器连通性
-                    CheckServerAsync();
+                    await CheckServerAsync();
                 }
             }
             catch (Exception e)
             {
-                // A malformed response re-enables the connect button and shows a message instead
-                // of connecting.
-                btConn.IsEnabled = true;
+                // A malformed response resets the connect button and shows a message instead of
+                // connecting.
+                ResumeConnState();
+                this.StopAnimation();
                 MessageBoxHelper.ShowInfo(this, LanguageHelper.Instance().GetTranslation("023"));
             }
         }
@@ -700,6 +701,7 @@ namespace VPN
                             // 会员线路时间为0，立即断开连接
                             Socks5Proxy.CancelSystemProxy();
                             ResumeConnState();
+                            AppConfig.IsConnected = false;
                         }
                     }
                 }));
@@ -828,11 +830,12 @@ namespace VPN
         }
 
         /// <summary>
-        /// The finally block re-enables the button on every path, including right after the async
-        /// connect_info request is sent and before its reply arrives.
+        /// The finally block re-enables the button, except after a connect has begun: then it stays
+        /// off until BeginConnect or ResumeConnState turns it back on.
         /// </summary>
         private void ConnClick(object sender, RoutedEventArgs e)
         {
+            bool connecting = false;
             try
             {
                 this.btConn.IsEnabled = false;
@@ -850,6 +853,7 @@ namespace VPN
                     return;
                 }
                 DoConnenct();
+                connecting = true;
                 return;
             }
             catch
@@ -859,7 +863,10 @@ namespace VPN
             }
             finally
             {
-                this.btConn.IsEnabled = true;
+                if (!connecting)
+                {
+                    this.btConn.IsEnabled = true;
+                }
             }
         }
 
@@ -1047,6 +1054,7 @@ namespace VPN
             string lineType = AppConfigHelper.GetVal("key_line_type", "1");
             var lines = new List<LineBean>();
             int index = -1;
+            int selectedIndex = -1;
             this.LineList.ItemsSource = null;
             foreach (LineBean line in lineListAll)
             {
@@ -1061,13 +1069,15 @@ namespace VPN
                     if (chooseLine != null && chooseLine.ContainsKey("line_id") && chooseLine["line_id"].Equals(line.id))
                     {
                         this.CurLine = line;
-                        this.LineList.SelectedIndex = index;
+                        selectedIndex = index;
                         this.SetCurLine(this.CurLine);
                     }
                 }
             }
             // 填充数据
             this.LineList.ItemsSource = lines;
+            // Selected once the list holds the lines: an index set on the empty list is dropped.
+            this.LineList.SelectedIndex = selectedIndex;
             // 滚动到选中的位置--这个方法必须放在上面LineList.ItemSource之后
             if (this.LineList.SelectedIndex > -1)
             {

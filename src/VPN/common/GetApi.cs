@@ -39,6 +39,9 @@ namespace VPN.common
             };
             var req_url = url_arr[reqIndex];
             var hClient = new HttpClient(clientHandler) { Timeout = TimeSpan.FromSeconds(timeOut) };
+            // Set once a reply has been handed on, so that a callback's own failure is not taken
+            // for the address's and sent to the next one.
+            bool answered = false;
             try
             {
                 var stringContent = new StringContent(HttpHelper.EncryptParamsForString(reqParams), Encoding.UTF8);
@@ -50,6 +53,7 @@ namespace VPN.common
                 int code = Convert.ToInt32(resp["code"]);
                 if (code == 0)
                 {
+                    answered = true;
                     if (resp.ContainsKey("data"))
                     {
                         iResp.Success(mKey, Convert.ToString(resp["data"]));
@@ -62,12 +66,16 @@ namespace VPN.common
                 else
                 {
                     var message_str = Convert.ToString(resp["message"]);
+                    answered = true;
                     iResp.Failure(mKey, message_str);
                 }
             }
             catch (Exception)
             {
-                BeginRequest(++reqIndex);
+                if (!answered)
+                {
+                    BeginRequest(++reqIndex);
+                }
             }
             finally
             {

@@ -141,6 +141,7 @@ namespace VPN.common
             if (_imgLoading == null)
                 return;
 
+            (_imgLoading.RenderTransform as RotateTransform)?.BeginAnimation(RotateTransform.AngleProperty, null);
             _imgLoading.RenderTransform = null;
         }
     }

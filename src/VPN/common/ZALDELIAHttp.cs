@@ -52,6 +52,9 @@ namespace VPN.common
                 UseProxy = false,
             }) { Timeout = TimeSpan.FromSeconds(timeOut) };
 
+            // Set once a reply has been handed on, so that a callback's own failure is not taken
+            // for the address's and sent to the next one.
+            bool answered = false;
             try
             {
                 var req_url = UrlList[reqIndex];
@@ -64,6 +67,7 @@ namespace VPN.common
                 int code = Convert.ToInt32(resp["code"]);
                 if (code == 0)
                 {
+                    answered = true;
                     if (resp.ContainsKey("data"))
                     {
                         iResp.Success(mKey, Convert.ToString(resp["data"]));
@@ -76,12 +80,16 @@ namespace VPN.common
                 else
                 {
                     var message_str = Convert.ToString(resp["message"]);
+                    answered = true;
                     iResp.Failure(mKey, message_str);
                 }
             }
             catch (Exception)
             {
-                UrlAsyncRequest(UrlList, ++reqIndex);
+                if (!answered)
+                {
+                    UrlAsyncRequest(UrlList, ++reqIndex);
+                }
             }
             finally
             {
