@@ -25,7 +25,7 @@ namespace VPN.common
             };
         }
 
-        public static void SetUser(string info, MainWindow viewModel = null)
+        public static void SetUser(string info, MainWindow mainWindow = null)
         {
             if (!string.IsNullOrEmpty(info))
             {
@@ -46,7 +46,7 @@ namespace VPN.common
                         UserStr = jObj.Value<string>("token")
                     };
 
-                    SetReceive(viewModel);
+                    SetReceive(mainWindow);
                 }
                 catch (Exception)
                 {
@@ -54,7 +54,7 @@ namespace VPN.common
             }
         }
 
-        public static void SetReceive(MainWindow viewModel = null)
+        public static void SetReceive(MainWindow mainWindow = null)
         {
         }
 

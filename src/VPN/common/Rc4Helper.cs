@@ -46,13 +46,13 @@ namespace VPN.common
         public static string Encrypt(string data)
         {
             string base64_str = Convert.ToBase64String(Encoding.UTF8.GetBytes(data));
-            return base64_str = Convert.ToBase64String(ToCryptBytes(Encoding.UTF8.GetBytes(base64_str), AppConfig.rc4_key));
+            return Convert.ToBase64String(ToCryptBytes(Encoding.UTF8.GetBytes(base64_str), AppConfig.rc4_key));
         }
 
         public static string Decrypt(string data)
         {
-            var bool_d = ToCryptBytes(Convert.FromBase64String(data), AppConfig.rc4_key);
-            return Encoding.UTF8.GetString(Convert.FromBase64String(Encoding.UTF8.GetString(bool_d)));
+            var decrypted = ToCryptBytes(Convert.FromBase64String(data), AppConfig.rc4_key);
+            return Encoding.UTF8.GetString(Convert.FromBase64String(Encoding.UTF8.GetString(decrypted)));
         }
     }
 }

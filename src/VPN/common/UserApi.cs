@@ -12,8 +12,8 @@ namespace VPN.common
             {
                 { "token", AppConfig.User?.Token }
             };
-            var dralatoHttp = new ZALDELIAHttp("user_info", param, this);
-            dralatoHttp.AsyncRequest();
+            var userInfoHttp = new ZALDELIAHttp("user_info", param, this);
+            userInfoHttp.AsyncRequest();
         }
 
         public void Failure(string key, string error)
