@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Interop;
 using VPN.common;
-using static System.Net.WebRequestMethods;
 
 namespace VPN
 {
@@ -17,7 +16,7 @@ namespace VPN
         /// Passed to ShowWindowAsync as the show command when another copy's window is brought
         /// back.
         /// </summary>
-        private const int SW_RESTORE = 1;
+        private const int SW_SHOWNORMAL = 1;
 
         [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "SetForegroundWindow")]
         private static extern void SetForegroundWindow(IntPtr hwnd);
@@ -112,7 +111,7 @@ namespace VPN
                         // If no such window exists, nothing is activated and the loop ends.
                         break;
                     }
-                    ShowWindowAsync(hWnd, SW_RESTORE);
+                    ShowWindowAsync(hWnd, SW_SHOWNORMAL);
                     SetForegroundWindow(hWnd);
                     return;
                 }

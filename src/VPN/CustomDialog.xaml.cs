@@ -44,7 +44,6 @@ namespace VPN
         }
         private void HandleContent(string content)
         {
-            string text = content;
             var textContent = this.tb_content;
             textContent.Inlines.Clear(); // 清空 TextBlock
 
@@ -52,29 +51,29 @@ namespace VPN
             string pattern = @"@@(.*?)@@"; // 这个表达式可以匹配 @@...@@ 中的内容
             // The non-greedy match turns "@@a@@ b @@c@@" into two red runs, "a" and "c". An
             // unpaired "@@" stays as literal black text.
-            var matches = Regex.Matches(text, pattern);
+            var matches = Regex.Matches(content, pattern);
             int currentIndex = 0;
 
             // 遍历匹配到的文本
             foreach (Match match in matches)
             {
                 // 添加匹配之前的文本
-                string beforeText = text.Substring(currentIndex, match.Index - currentIndex);
+                string beforeText = content.Substring(currentIndex, match.Index - currentIndex);
                 // When a match starts at currentIndex this adds an empty run.
                 textContent.Inlines.Add(new System.Windows.Documents.Run(beforeText) { Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Black) });
 
                 // 添加匹配到的文本，变成红色
-                string boldText = match.Groups[1].Value; // 取出 @@ 中的文本
-                textContent.Inlines.Add(new System.Windows.Documents.Run(boldText) { Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Red) });
+                string redText = match.Groups[1].Value; // 取出 @@ 中的文本
+                textContent.Inlines.Add(new System.Windows.Documents.Run(redText) { Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Red) });
 
                 // 更新当前的索引
                 currentIndex = match.Index + match.Length;
             }
 
             // 添加剩余的文本
-            if (currentIndex < text.Length)
+            if (currentIndex < content.Length)
             {
-                textContent.Inlines.Add(new System.Windows.Documents.Run(text.Substring(currentIndex)) { Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Black) });
+                textContent.Inlines.Add(new System.Windows.Documents.Run(content.Substring(currentIndex)) { Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Black) });
             }
         }
 

@@ -34,8 +34,8 @@ namespace VPN
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            var tabitem = (Storyboard)FindResource("SlideInAnimation");
-            tabitem.Begin(this);
+            var storyboard = (Storyboard)FindResource("SlideInAnimation");
+            storyboard.Begin(this);
         }
         private void CloseWindow(object sender, RoutedEventArgs e)
         {

@@ -7,7 +7,6 @@ using System.Windows.Media.Animation;
 using VPN.common;
 using VPN.model;
 using VPN.proxy;
-using static VPN.LoginWindow;
 
 namespace VPN
 {
@@ -91,7 +90,7 @@ namespace VPN
                  LoginWindow login = new LoginWindow();
                  login.Show();
                  this.Close();
-             }, Array.Empty<object>());
+             });
         }
 
         private void DoneLogin(string result)
@@ -165,7 +164,7 @@ namespace VPN
                             var window = new UpdateWindow(info);
                             window.Owner = this;
                             window.ShowDialog();
-                        }, Array.Empty<object>());
+                        });
                     }
                     else
                     {
@@ -183,7 +182,7 @@ namespace VPN
                 Dispatcher.BeginInvoke(() =>
                 {
                     DoneLogin(result);
-                }, Array.Empty<object>());
+                });
             }
         }
         public void Failure(string key, string error)
@@ -209,7 +208,7 @@ namespace VPN
                             // so OnExit and StopXray do not run.
                             Environment.Exit(0);
                         }
-                    }, Array.Empty<object>());
+                    });
                 }
             }
             if (key.Equals("lang_package"))
@@ -223,7 +222,7 @@ namespace VPN
                     {
                         Environment.Exit(0);
                     }
-                }, Array.Empty<object>());
+                });
             }
             // An update check that fails does not block start-up; it goes straight to sign-in.
             if (key.Equals("upgrade"))
@@ -235,7 +234,7 @@ namespace VPN
                 Dispatcher.BeginInvoke(() =>
                 {
                     ShowLogin();
-                }, Array.Empty<object>());
+                });
             }
         }
     }

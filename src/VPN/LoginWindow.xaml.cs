@@ -13,7 +13,6 @@ namespace VPN
 {
     public partial class LoginWindow : Window, IResponse
     {
-        private LanguageHelper languageHelper;
         public LoginWindow()
         {
             InitializeComponent();
@@ -224,8 +223,8 @@ namespace VPN
                 // Credentials are saved only for UserType "1".
                 if (AppConfig.User.UserType == "1")
                 {
-                    AppConfigHelper.SetVal("key_username", tb_account.Text.ToString().Trim());
-                    AppConfigHelper.SetVal("key_userpass", ProtectPassword(tb_password.Password.ToString()));
+                    AppConfigHelper.SetVal("key_username", tb_account.Text.Trim());
+                    AppConfigHelper.SetVal("key_userpass", ProtectPassword(tb_password.Password));
                 }
                 var mainWin = new MainWindow();
                 // The main window is assigned and shown before this window closes, so a window

@@ -19,7 +19,6 @@ using System.Windows.Media.Imaging;
 using VPN.common;
 using VPN.model;
 using VPN.proxy;
-using static VPN.MainWindow;
 using Application = System.Windows.Application;
 using Image = System.Windows.Controls.Image;
 using Timer = System.Timers.Timer;
@@ -267,7 +266,7 @@ namespace VPN
             try
             {
                 if (string.IsNullOrEmpty(result)) return;
-                // Kept in a field because CheckServerAsync, checkServer and PreConnetct all read
+                // Kept in a field because CheckServerAsync, checkServer and PreConnect all read
                 // this same response later.
                 connInfoJsonObject = JObject.Parse(result);
                 if (connInfoJsonObject["type"] != null)
@@ -300,7 +299,7 @@ namespace VPN
         /// started with that file. Passing false overwrites the previous config instead of
         /// appending to it.
         /// </summary>
-        public void PreConnetct()
+        public void PreConnect()
         {
             using (StreamWriter outputFile = new StreamWriter(Path.Combine(System.Windows.Forms.Application.StartupPath, "Resources", "config.json"), false))
             {
@@ -318,7 +317,7 @@ namespace VPN
             // connection is started directly.
             if (connInfoJsonObject["test"]["server_ip"] == null || connInfoJsonObject["test"]["server_port"] == null)
             {
-                PreConnetct();
+                PreConnect();
                 return;
             }
             // This value is sent back unchanged as ignore_server_ids in the next connect_info
@@ -366,7 +365,7 @@ namespace VPN
                             getConnectInfo();
                             return;
                         }
-                        PreConnetct();
+                        PreConnect();
                         return;
                     }
                 }
@@ -462,7 +461,7 @@ namespace VPN
                     // Interval 单位为毫秒，两分钟刷新一次
                     Interval = refreshTime
                 };
-                taskTimer.Elapsed += new ElapsedEventHandler(this.Time_Elapsed1);
+                taskTimer.Elapsed += new ElapsedEventHandler(this.Time_Elapsed);
             }
             catch (Exception)
             {
@@ -473,7 +472,7 @@ namespace VPN
         /// Elapsed fires on a thread-pool thread. The result reaches the UI through the Dispatcher
         /// in Success.
         /// </summary>
-        private void Time_Elapsed1(object sender, ElapsedEventArgs e)
+        private void Time_Elapsed(object sender, ElapsedEventArgs e)
         {
             this.GetUserInfo();
         }
@@ -765,15 +764,14 @@ namespace VPN
 
         private void ShowMode()
         {
-            BitmapImage bitmap3;
             // With nothing stored, global mode "0" is used.
             string mode = AppConfigHelper.GetVal("part", "0");
             if (mode == "0")
             {
-                bitmap3 = new BitmapImage(new Uri("pack://application:,,,/image/qiehuan_2.png"));
+                BitmapImage bitmap = new BitmapImage(new Uri("pack://application:,,,/image/qiehuan_2.png"));
                 this.btnModeGlobal.Foreground = new SolidColorBrush(Colors.White);
                 this.btnModeRule.Foreground = new SolidColorBrush(Color.FromArgb(255, 52, 162, 255));
-                this.img_mode.Source = bitmap3;
+                this.img_mode.Source = bitmap;
             }
             else
             {
@@ -819,7 +817,7 @@ namespace VPN
         /// Each new connect starts with an empty ignore list. The list is filled only from a
         /// connect_info response in CheckServerAsync.
         /// </summary>
-        public void DoConnenct()
+        public void DoConnect()
         {
             this.StartAnimation();
             this.ignoreServerIds = "";
@@ -852,7 +850,7 @@ namespace VPN
                     MessageBoxHelper.ShowWarning(this, LanguageHelper.Instance().GetTranslation("027"));
                     return;
                 }
-                DoConnenct();
+                DoConnect();
                 connecting = true;
                 return;
             }
@@ -973,7 +971,7 @@ namespace VPN
         /// Saves the selection as JSON with line_id and line_name under "choose_line". HandleLines
         /// restores it by matching line_id only.
         /// </summary>
-        private void SelectLine_Click()
+        private void SelectLine()
         {
             if (this.LineList.SelectedIndex < 0)
             {
@@ -1005,7 +1003,7 @@ namespace VPN
             {
                 return;
             }
-            this.SelectLine_Click();
+            this.SelectLine();
         }
 
         /**
@@ -1035,8 +1033,8 @@ namespace VPN
                     this.CloseLink();
                 }
             }
-            this.SelectLine_Click();
-            this.DoConnenct();
+            this.SelectLine();
+            this.DoConnect();
         }
         
         /// <summary>
