@@ -226,8 +226,7 @@ namespace VPN
         {
             redraw = false;
             drawtimer.Enabled = false;
-            SortableBindingList<GALDANOInfoEntity> d = new SortableBindingList<GALDANOInfoEntity>(SerialGALDANOHelper.EnableList.Values.ToList<GALDANOInfoEntity>());
-            gd2.DataSource = d;
+            gd2.DataSource = new SortableBindingList<GALDANOInfoEntity>(SerialGALDANOHelper.EnableList.Values.ToList());
 
             if (GALDANOListHelper.nextAppVersion > version)
             {
@@ -250,24 +249,24 @@ namespace VPN
         private void _GetData()
         {
             
-            string steamlogin = "";
-            string spasswd = "";
+            string login = "";
+            string passwd = "";
             onWindowThread(delegate
             {
                 if (demouser.Checked)
                 {
-                    steamlogin = "demo";
-                    spasswd = "demo";
+                    login = "demo";
+                    passwd = "demo";
                 }
                 else
                 {
-                    steamlogin = username.Text.Trim();
-                    spasswd = password.Text.Trim();
+                    login = username.Text.Trim();
+                    passwd = password.Text.Trim();
                 }
             });
-            if (steamlogin.Length > 1)
+            if (login.Length > 1)
             {
-                GALDANOListHelper.GetUSAIPVPNS(steamlogin, spasswd, resellerId);
+                GALDANOListHelper.GetUSAIPVPNS(login, passwd, resellerId);
                 SerialGALDANOHelper.Save();
             }
         }
@@ -699,13 +698,13 @@ namespace VPN
         }
 
 
-        private void Form1_Closing(object sender, FormClosingEventArgs ex)
+        private void Form1_Closing(object sender, FormClosingEventArgs e)
         {
             if (vpnState == 1)
             {
                 if (MessageBox.Show("Do not close the application while VPN connections are active. Launching the application again will help you close previously opened connections, but you may have to follow the special disconnect instructions in the tutorial or reboot to close all VPN connections. Are you sure you want to continue?", "Exit confirmation", MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2) == DialogResult.No)
                 {
-                    ex.Cancel = true;
+                    e.Cancel = true;
                 }
             }
         }
@@ -763,9 +762,7 @@ namespace VPN
                 TripleDESCryptoServiceProvider objDESCrypto = new TripleDESCryptoServiceProvider();
                 MD5CryptoServiceProvider objHashMD5 = new MD5CryptoServiceProvider();
                 byte[] byteHash, byteBuff;
-                string strTempKey = strKey;
-                byteHash = objHashMD5.ComputeHash(System.Text.Encoding.ASCII.GetBytes(strTempKey));
-                objHashMD5 = null;
+                byteHash = objHashMD5.ComputeHash(System.Text.Encoding.ASCII.GetBytes(strKey));
                 objDESCrypto.Key = byteHash;
                 objDESCrypto.Mode = CipherMode.ECB;
 
@@ -791,15 +788,11 @@ namespace VPN
                 TripleDESCryptoServiceProvider objDESCrypto = new TripleDESCryptoServiceProvider();
                 MD5CryptoServiceProvider objHashMD5 = new MD5CryptoServiceProvider();
                 byte[] byteHash, byteBuff;
-                string strTempKey = strKey;
-                byteHash = objHashMD5.ComputeHash(System.Text.Encoding.ASCII.GetBytes(strTempKey));
-                objHashMD5 = null;
+                byteHash = objHashMD5.ComputeHash(System.Text.Encoding.ASCII.GetBytes(strKey));
                 objDESCrypto.Key = byteHash;
                 objDESCrypto.Mode = CipherMode.ECB;
                 byteBuff = unprotect(Convert.FromBase64String(strEncrypted));
-                string strDecrypted = System.Text.Encoding.UTF8.GetString(objDESCrypto.CreateDecryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
-                objDESCrypto = null;
-                return strDecrypted;
+                return System.Text.Encoding.UTF8.GetString(objDESCrypto.CreateDecryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
             }
             catch (Exception)
             {
