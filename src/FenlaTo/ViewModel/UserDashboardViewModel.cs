@@ -39,9 +39,9 @@ namespace FenlaTo.ViewModel
         private DispatcherTimer _timer;
         private TimeSpan _elapsedTime;
 
-        private Visibility _loadingIconr = Visibility.Collapsed;
+        private Visibility _loadingIcon = Visibility.Collapsed;
         private Visibility _showTimer = Visibility.Collapsed;
-        private Visibility _stopVPNColorisibility = Visibility.Visible;
+        private Visibility _stopVPNVisibility = Visibility.Visible;
         private Visibility _connectedVPNVisibility = Visibility.Hidden;
         private Visibility _connectingVPNVisibility = Visibility.Hidden;
         private string _statusColor;
@@ -59,12 +59,12 @@ namespace FenlaTo.ViewModel
         private readonly MainViewModel main;
         public Visibility LoadingIcon
         {
-            get { return _loadingIconr; }
+            get { return _loadingIcon; }
             set
             {
-                if (_loadingIconr != value)
+                if (_loadingIcon != value)
                 {
-                    _loadingIconr = value;
+                    _loadingIcon = value;
                     OnPropertyChanged(nameof(LoadingIcon));
                 }
             }
@@ -98,12 +98,12 @@ namespace FenlaTo.ViewModel
 
         public Visibility StopVPNVisibility
         {
-            get { return _stopVPNColorisibility; }
+            get { return _stopVPNVisibility; }
             set
             {
-                if (_stopVPNColorisibility != value)
+                if (_stopVPNVisibility != value)
                 {
-                    _stopVPNColorisibility = value;
+                    _stopVPNVisibility = value;
                     OnPropertyChanged(nameof(StopVPNVisibility));
                 }
             }
@@ -287,10 +287,10 @@ namespace FenlaTo.ViewModel
             }
 
             _lastServerTitle = AppConfig.Instance.Get(_lastService + "_LAST_SERVER_TITLE");
-            string _lastServerFlag = AppConfig.Instance.Get(_lastService + "_LAST_SERVER_FLAG");
+            string lastServerFlag = AppConfig.Instance.Get(_lastService + "_LAST_SERVER_FLAG");
 
             _serviceImage = "pack://application:,,,/Assets/Protocols/" + (_lastService.Equals("Static IP") ? "static_ip": _lastService) + ".png";
-            _serverImage = "pack://application:,,,/Assets/Flags/" + _lastServerFlag + ".png";
+            _serverImage = "pack://application:,,,/Assets/Flags/" + lastServerFlag + ".png";
 
         }
 
@@ -334,7 +334,7 @@ namespace FenlaTo.ViewModel
             
             isVPNRunning = true;
             
-            loadinAnimation();
+            loadingAnimation();
 
             switch (_lastService)
             {
@@ -408,24 +408,24 @@ namespace FenlaTo.ViewModel
 
         private async void StartCiscoVPN()
         {
-            string _lastServerAddress = AppConfig.Instance.Get(_lastService + "_LAST_SERVER_ADDRESS");
+            string lastServerAddress = AppConfig.Instance.Get(_lastService + "_LAST_SERVER_ADDRESS");
             string username = AppConfig.Instance.Get("UserName");
             string password = AppConfig.Instance.Get("Password");
-            var openVpnPath = System.IO.Path.Combine(
+            var openConnectPath = System.IO.Path.Combine(
                 AppDomain.CurrentDomain.BaseDirectory,
                 "Services",
                 "OpenConnect",
                 "openconnect.exe"
             );
 
-            if (!File.Exists(openVpnPath))
-                throw new FileNotFoundException("openConnect executable not found", openVpnPath);
+            if (!File.Exists(openConnectPath))
+                throw new FileNotFoundException("openConnect executable not found", openConnectPath);
 
 
 
             var vpnProcessInfo = new ProcessStartInfo
             {
-                FileName = openVpnPath,
+                FileName = openConnectPath,
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
@@ -434,7 +434,7 @@ namespace FenlaTo.ViewModel
             };
             vpnProcessInfo.ArgumentList.Add($"--user={username}");
             vpnProcessInfo.ArgumentList.Add("--passwd-on-stdin");
-            vpnProcessInfo.ArgumentList.Add(_lastServerAddress ?? string.Empty);
+            vpnProcessInfo.ArgumentList.Add(lastServerAddress ?? string.Empty);
 
             var process = new Process
             {
@@ -498,21 +498,21 @@ namespace FenlaTo.ViewModel
     {
 
 
-            string tempFile = Path.Combine(
+            string profileFile = Path.Combine(
                 Path.GetTempPath(),
                  Guid.NewGuid().ToString() + ".tmp");
 
 
-            string tempFile2 = Path.Combine(
+            string credentialsFile = Path.Combine(
                 Path.GetTempPath(),
                 Guid.NewGuid().ToString() + ".tmp");
-            vpnTempFiles = new[] { tempFile, tempFile2 };
+            vpnTempFiles = new[] { profileFile, credentialsFile };
 
-            File.WriteAllText(tempFile, content);
+            File.WriteAllText(profileFile, content);
 
 
 
-        File.WriteAllText( tempFile2, AppConfig.Instance.Get("UserName") + "\n"+ AppConfig.Instance.Get("Password"));
+        File.WriteAllText( credentialsFile, AppConfig.Instance.Get("UserName") + "\n"+ AppConfig.Instance.Get("Password"));
 
         var exe = System.IO.Path.Combine(
             AppDomain.CurrentDomain.BaseDirectory,
@@ -522,15 +522,13 @@ namespace FenlaTo.ViewModel
     );
 
 
-        var cfgPath = tempFile;
-
         if (!File.Exists(exe))
             throw new FileNotFoundException("OpenVPN executable not found", exe);
 
         var vpnProcessInfo = new ProcessStartInfo
         {
             FileName = exe,
-            Arguments = $"--config \"{cfgPath}\" --auth-user-pass \"{tempFile2}\" --data-ciphers \"AES-256-GCM:AES-128-GCM:CHACHA20-POLY1305:AES-128-CBC\" --data-ciphers-fallback AES-128-CBC",
+            Arguments = $"--config \"{profileFile}\" --auth-user-pass \"{credentialsFile}\" --data-ciphers \"AES-256-GCM:AES-128-GCM:CHACHA20-POLY1305:AES-128-CBC\" --data-ciphers-fallback AES-128-CBC",
             UseShellExecute = false,
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
@@ -618,7 +616,7 @@ namespace FenlaTo.ViewModel
             StartTimer();
         }
 
-        private async void loadinAnimation()
+        private async void loadingAnimation()
         {
             LoadingIcon = Visibility.Visible;
             StopVPNVisibility = Visibility.Hidden;
