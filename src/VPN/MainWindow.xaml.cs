@@ -284,7 +284,7 @@ namespace VPN
                     await CheckServerAsync();
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // A malformed response resets the connect button and shows a message instead of
                 // connecting.
